@@ -1,0 +1,9 @@
+using DorlaNia.Payment.Api.Models.Account;
+
+namespace DorlaNia.Payment.Api.Services.Interfaces
+{
+    public interface IClientConfigService
+    {
+        Task<ClientConfigurationModel> GetClientConfigByUsercode(string usercode);
+    }
+}
