@@ -82,7 +82,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete
               url: _dorlaNiaPortalConfig.Pg.Unlimit3,
               data: payload,
               contentType: "application/json",
-              apiToken:apiToken
+              accessToken: apiToken
           );
             _loggingService.WriteLogToFile($"DorlaNiaPgService:CreateUnlimitFtPayment-RES", JsonConvert.SerializeObject(response));
 

@@ -46,6 +46,19 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BharatConnect
             return response;
         }
 
+        /// <summary>
+        /// Posts the request to the biller-info endpoint with a fresh token and returns the body as
+        /// it comes.
+        /// </summary>
+        public async Task<string> GetBillerInfoAsync(Models.BharatConnect.BillerInfoRequest billerInfoRequest)
+        {
+            var token = await GenerateTokenAsync();
+            _logger.WriteLogToFile("BharatConnectService:GetBillerInfo-REQ", JsonConvert.SerializeObject(billerInfoRequest));
+            var response = await _httpService.PostAsync<Models.BharatConnect.BillerInfoRequest, string>(_bharatConnectConfig.Bbps.BillerInfo, billerInfoRequest, "application/json", null, token);
+            _logger.WriteLogToFile("BharatConnectService:GetBillerInfo-RES", response);
+            return response;
+        }
+
         public async Task<string> GenerateTokenAsync()
         {
             // The token is bound to the signed-in user's id and code together with the configured

@@ -8,7 +8,6 @@ using DorlaNia.Payment.Api.Models.Wallet;
 using DorlaNia.Payment.Api.Services.Interfaces;
 using DorlaNia.Payment.Api.Services.Interfaces.Http;
 using DorlaNia.Payment.Api.Services.Interfaces.PG;
-using DorlaNia.Payment.Api.Services.Models;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Nexus.Models;
