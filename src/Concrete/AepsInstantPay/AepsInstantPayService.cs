@@ -305,7 +305,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
                 string JsonString = JsonConvert.SerializeObject(cashDepositReq);
                 WriteLogToFile("AepsInstantPayService CashDeposit-REQ", JsonString);
                 _logger.LogInformation("AepsInstantPayService CashDeposit-REQ: {Request}", JsonString);
-                string strResponse = await _httpService.PostAsync<string>("fi/aeps/cashWithdrawal", JsonString, "application/json");
+                string strResponse = await _httpService.PostAsync<string>("fi/aeps/cashDeposit", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService CashDeposit-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService CashDeposit-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));
                 return JObject.Parse(strResponse).ToString();

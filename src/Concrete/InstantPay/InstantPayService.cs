@@ -119,12 +119,11 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
         }
 
         /// <summary>
-        /// Reads categories from a local sample file rather than the aggregator; the "\\" separator
-        /// assumes a Windows path layout.
+        /// Reads categories from a local sample file rather than the aggregator.
         /// </summary>
         public async Task<List<BillerCategoryModel>> GetBillerCategoryAsync()
         {
-            var filePath = _appSettings.SampleDataPath + "\\BillerCategoryList.txt";
+            var filePath = Path.Combine(_appSettings.SampleDataPath, "BillerCategoryList.txt");
             var file = File.ReadAllText(filePath);
             var deserializeObject = file.DeserializeWithSystemText<BBPSBillerCategoryClientModel>();
             return deserializeObject.Data;

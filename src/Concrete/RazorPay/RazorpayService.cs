@@ -23,6 +23,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
         private readonly IUserService _userService;
         private readonly IHttpContextHelper _httpContextHelper;
         private readonly ILogger<RazorpayService> _logger;
+        private readonly RazorpayConfig _configModel;
         public RazorpayService(RazorpayConfig configModel, IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, ILogger<RazorpayService> logger)
         {
             // Key and secret come from configuration once per instance, so every call made through
@@ -32,6 +33,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
             _userService = userService;
             this._httpContextHelper = _httpContextHelper;
             _logger= logger;
+            _configModel = configModel;
         }
         /// <summary>
         /// Null when no helper was injected; callers dereference UserId and Usercode without
@@ -94,7 +96,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
                 // gateway with no topup row pointing to it.
                 result.TopupId = await AssignAndInsert(inputRequest, result.OrderId);
 
-                result.RazorpayKey = "RAZORPAY_KEY_ID_PLACEHOLDER";
+                result.RazorpayKey = _configModel.Key;
                 return result;
             }
             catch (Exception)
