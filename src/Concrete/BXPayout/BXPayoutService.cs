@@ -79,7 +79,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
                 joReq.Add("requestId", TranId);
                 reqraw = joReq.ToString();
 
-                rsp = await _httpService.PostAsync<string>("status_check", reqraw);
+                rsp = await _httpService.PostAsync<string>("status_check", reqraw, "application/json");
                 return rsp;
             }
             catch (Exception ex)

@@ -92,7 +92,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
 
             var serializeObject = HelperMethods.SerializeWithSystemText(request);
             WriteLogToFile("InstantPay-GetBillerListAsync-ClientCallRequest", serializeObject);
-            var response = await _httpService.PostAsync<string>(_configModel.BillerListEndpoint, serializeObject);
+            var response = await _httpService.PostAsync<string>(_configModel.BillerListEndpoint, serializeObject, "application/json");
             WriteLogToFile("InstantPay-GetBillerListAsync-ClientCallResponse", response);
             // A failed HTTP call yields a null response string here, since PostAsync returns
             // default on non-success.
@@ -176,7 +176,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
 
             var serializeObject = HelperMethods.SerializeWithSystemText(request);
             WriteLogToFile("InstantPay-GetBillerDetailsAsync-ClientCallRequest", serializeObject);
-            var response = await _httpService.PostAsync<string>(_configModel.BillerDetailsEndpoint, serializeObject);
+            var response = await _httpService.PostAsync<string>(_configModel.BillerDetailsEndpoint, serializeObject, "application/json");
             WriteLogToFile("InstantPay-GetBillerDetailsAsync-ClientCallResponse", response);
             return response.DeserializeWithSystemText<BillerDetailsResponse>();
         }
