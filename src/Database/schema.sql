@@ -52,7 +52,7 @@ CREATE TABLE partner_topups (
     tran_ref        text,
     bank_txn_no     text,
     remarks         text,
-    status          text NOT NULL DEFAULT 'P' CHECK (status IN ('P', 'A', 'X')),
+    status          text NOT NULL DEFAULT 'P',
     file_path       text,
     user_by         text,
     action          text,
@@ -65,9 +65,6 @@ CREATE TABLE partner_topups (
     updated_by      text,
     updated_at      timestamp
 );
-
-CREATE INDEX partner_topups_partner_idx ON partner_topups (partner_id);
-CREATE INDEX partner_topups_order_idx ON partner_topups (order_id);
 
 CREATE TABLE transactions (
     tran_id         bigserial PRIMARY KEY,
@@ -93,9 +90,6 @@ CREATE TABLE transactions (
     created_at      timestamp NOT NULL DEFAULT now()
 );
 
-CREATE INDEX transactions_reference_idx ON transactions (tran_reference);
-CREATE INDEX transactions_reference1_idx ON transactions (tran_reference1);
-
 CREATE TABLE partner_outlets (
     id            bigserial PRIMARY KEY,
     partner_id    bigint NOT NULL REFERENCES partners (id),
@@ -105,4 +99,3 @@ CREATE TABLE partner_outlets (
     created_at    timestamp NOT NULL DEFAULT now()
 );
 
-CREATE INDEX partner_outlets_partner_idx ON partner_outlets (partner_id);
