@@ -85,8 +85,7 @@ services.AddScoped<ITransactionDbService, TransactionDbService>();
 services.AddScoped<IClientConfigRepository, ClientConfigRepository>();
 services.AddScoped<IInstantPayRepo, InstantPayRepo>();
 
-// Services are scoped: HttpService adds the Authorization header to its client's defaults, so a
-// service must not outlive its request.
+// Services are scoped: one set for each request.
 services.AddSingleton<ILoggingService, LoggingService>();
 services.AddScoped<IHttpContextHelper, HttpContextHelper>();
 services.AddScoped<IClientConfigService, ClientConfigService>();

@@ -16,10 +16,11 @@ namespace DorlaNia.Payment.Api.Tests
         /// </summary>
         class RecordingHandler(HttpStatusCode status, string body) : HttpMessageHandler
         {
-            public string ContentType, Body;
+            public string ContentType, Body, Authorization;
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
             {
+                Authorization = request.Headers.Authorization?.ToString();
                 ContentType = request.Content?.Headers.ContentType?.MediaType;
                 Body = request.Content == null ? null : await request.Content.ReadAsStringAsync();
                 return new HttpResponseMessage(status) { Content = new StringContent(body), RequestMessage = request };
@@ -58,12 +59,25 @@ namespace DorlaNia.Payment.Api.Tests
         }
 
         [Fact]
+        public async Task HttpService_SendsAnAccessTokenWithItsOwnRequestOnly()
+        {
+            var (service, handler) = Service();
+            await service.PostAsync<Sample, Sample>("a", new Sample(), accessToken: "Bearer one");
+            Assert.Equal("Bearer one", handler.Authorization);
+            await service.GetAsyncV2<Sample>("a", "Bearer two");
+            Assert.Equal("Bearer two", handler.Authorization);
+            await service.PostAsync<Sample, Sample>("a", new Sample());
+            Assert.Null(handler.Authorization);
+        }
+
+        [Fact]
         public void Helper_JsonStringToDataSet_PutsANestedObjectInItsOwnTable()
         {
             var ds = Helper.JsonStringToDataSet("{\"status\":\"SUCCESS\",\"message\":\"ok\",\"data\":{\"utr\":\"U1\",\"apiTxnId\":\"A1\"}}", 0);
             Assert.Equal("SUCCESS", ds.Tables[0].Rows[0]["status"]);
             Assert.Equal("U1", ds.Tables["data"].Rows[0]["utr"]);
             Assert.Equal("A1", ds.Tables["data"].Rows[0]["apiTxnId"]);
+            Assert.Equal(0, Helper.JsonStringToDataTable("{}").Rows.Count);
         }
 
         [Fact]

@@ -26,14 +26,16 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
 
                 if (iFormat == 0)
                 {
-                    // Only the outer braces are stripped and the body re-wrapped; {"a":1} becomes
+                    // The object is wrapped whole, nested braces included; {"a":1} becomes
                     // {"rootnode":{"a":1} }. A top-level array does not fit this shape.
-                    var xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":{" + jsonString.Trim().TrimStart('{').TrimEnd('}') + "} }");
+                    var xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":" + jsonString.Trim() + " }");
                     var dataSet = new DataSet();
                     dataSet.ReadXml(new XmlNodeReader(xd));
                     // Only the first table that ReadXml infers is returned; nested objects land in
-                    // further tables that are dropped here.
-                    dt = dataSet.Tables[0];
+                    // further tables that are dropped here. With no table inferred, the empty table
+                    // is returned.
+                    if (dataSet.Tables.Count > 0)
+                        dt = dataSet.Tables[0];
                 }
                 else
                 {
@@ -60,7 +62,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
                 if (iFormat == 0)
                 {
                     XmlDocument xd = new XmlDocument();
-                    xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":{" + jsonString.Trim().TrimStart('{').TrimEnd('}') + "} }");
+                    xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":" + jsonString.Trim() + " }");
                     ds = new DataSet();
                     ds.ReadXml(new XmlNodeReader(xd));
                 }
@@ -170,7 +172,9 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
                 DateTime currentDate = DateTime.Now;
 
                 //calulate the age in years 
-                years = new DateTime(DateTime.Now.Subtract(Dob).Ticks).Year - 1;
+                years = currentDate.Year - Dob.Year;
+                if (Dob.AddYears(years) > currentDate)
+                    years--;
                 // Date of birth plus whole years; the loop finds how many further full months fit
                 // before now.
                 DateTime pastYearDate = Dob.AddYears(years);

@@ -88,14 +88,14 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Http
                 }
 
             }
-            // The header is added to the shared client's defaults, so it stays on every later
-            // request made with this client.
+            // The header goes on this request alone, not on the shared client's defaults.
+            var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = httpContent };
             if (!string.IsNullOrWhiteSpace(accessToken))
             {
-                _httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
+                request.Headers.Add("Authorization", accessToken);
             }
             // When data is null the request is sent with no body.
-            var responseHTTP = await _httpClient.PostAsync(url, httpContent);
+            var responseHTTP = await _httpClient.SendAsync(request);
             await LogRequest(transactionId, responseHTTP);
             if (responseHTTP.IsSuccessStatusCode)
             {
@@ -195,11 +195,12 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Http
 
         public async Task<T> GetAsyncV2<T>(string url, string? accessToken = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Get, url);
             if (!string.IsNullOrWhiteSpace(accessToken))
             {
-                _httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
+                request.Headers.Add("Authorization", accessToken);
             }
-            var responseHTTP = await _httpClient.GetAsync(url);
+            var responseHTTP = await _httpClient.SendAsync(request);
             // The reference passed is the fixed text "transactionId", not a real identifier.
             await LogRequest("transactionId", responseHTTP);
             if (responseHTTP.IsSuccessStatusCode)
