@@ -73,6 +73,8 @@ namespace DorlaNia.Payment.Api.Tests
             Assert.Equal(((string)bx["tranReference"], (string)bx["tranReference1"]), ((string)status["data"]["utr"], (string)status["data"]["apiTxnId"]));
             Assert.Equal("SUCCESS", (string)(await Raw("BXPayout/GetBalance"))["status"]);
 
+            Assert.Equal("F", (string)(await Data("InstantPay/PayoutPayment", new { Amount = 100m, Name = "Ravi", AccountNumber = "123456789", BankIfsc = "" }))["status"]);
+            Assert.Equal("F", (string)(await Data("BXPayout/Transaction", transfer with { ifscCode = "" }))["status"]);
             Assert.Equal(LowBalance, (string)(await Data("InstantPay/PayoutPayment", new { Amount = 99999999m, Name = "Ravi", AccountNumber = "1", BankIfsc = "HDFC0001234" }))["responseMessage"]);
             Assert.Equal(LowBalance, (string)(await Data("BXPayout/Transaction", new { amount = "99999999" }))["responseMessage"]);
             Assert.Equal(before - 200m, api.Balance());
@@ -99,6 +101,7 @@ namespace DorlaNia.Payment.Api.Tests
             object Request(string amount, string externalRef) => new { bankiin = "607152", aadhaar = "999988887777", mobile = "9000000009", externalRef, latitude = "28.6", longitude = "77.2", amount };
             var start = (decimal)(await Raw("AepsInstantPay/BalanceInquiry", Request(null, "B0")))["data"]["bankAccountBalance"];
             await Raw("AepsInstantPay/CashWithdrawal", Request("500", "W1"));
+            Assert.DoesNotContain("999988887777", File.ReadAllText(Path.Combine(api.LogPath, $"lorratro_aepsinstantpayservice outletlogin-req_{DateTime.Now:ddMMyyyy}.txt")));
             var deposit = await Raw("AepsInstantPay/CashDeposit", Request("200", "D1"));
             Assert.Equal(start - 300m, (decimal)deposit["data"]["bankAccountBalance"]);
             Assert.Equal(start - 300m, (decimal)(await Raw("AepsInstantPay/BalanceInquiry", Request(null, "B1")))["data"]["bankAccountBalance"]);

@@ -83,11 +83,26 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
 
                     File.AppendAllText(Path.Combine(path, $"lorratro_{actionName.ToLower()}_{now}.txt"), stringBuilder.ToString());
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    throw;
+                    // A logging failure is swallowed, so it never fails a call that the provider
+                    // has already processed.
                 }
             }
+        }
+
+        /// <summary>
+        /// The request as JSON for the logs, with the aadhaar number masked but for its last four
+        /// digits and the OTP masked whole.
+        /// </summary>
+        private static string MaskedJson(object request)
+        {
+            JObject json = JObject.FromObject(request);
+            if (json["aadhaar"]?.ToString() is { Length: > 4 } aadhaar)
+                json["aadhaar"] = new string('X', aadhaar.Length - 4) + aadhaar[^4..];
+            if (json["otp"] != null)
+                json["otp"] = "XXXXXX";
+            return json.ToString(Formatting.None);
         }
         #endregion
 
@@ -163,8 +178,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             try
             {
                 string JsonString = JsonConvert.SerializeObject(instantPayEkycOTPValidateModel);
-                _logger.LogInformation("AepsInstantPayService AgentOutletOTPSubmit-REQ: {JsonString}", JsonString);
-                WriteLogToFile("AepsInstantPayService AgentOutletOTPSubmit-REQ", JsonString);
+                _logger.LogInformation("AepsInstantPayService AgentOutletOTPSubmit-REQ: {JsonString}", MaskedJson(instantPayEkycOTPValidateModel));
+                WriteLogToFile("AepsInstantPayService AgentOutletOTPSubmit-REQ", MaskedJson(instantPayEkycOTPValidateModel));
                 var strResponse = await _httpService.PostAsync<string>("user/outlet/signup/validate", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService AgentOutletOTPSubmit-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService AgentOutletOTPSubmit-RES: {strResponse}", strResponse);
@@ -286,8 +301,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             try
             {
                 string JsonString = JsonConvert.SerializeObject(cashWithdrawalReq);
-                WriteLogToFile("AepsInstantPayService OutletLogin-REQ", JsonString);
-                _logger.LogInformation("AepsInstantPayService OutletLogin-REQ: {Request}", JsonString);
+                WriteLogToFile("AepsInstantPayService OutletLogin-REQ", MaskedJson(cashWithdrawalReq));
+                _logger.LogInformation("AepsInstantPayService OutletLogin-REQ: {Request}", MaskedJson(cashWithdrawalReq));
                 string strResponse = await _httpService.PostAsync<string>("fi/aeps/cashWithdrawal", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService OutletLogin-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService OutletLogin-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));
@@ -303,8 +318,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             try
             {
                 string JsonString = JsonConvert.SerializeObject(cashDepositReq);
-                WriteLogToFile("AepsInstantPayService CashDeposit-REQ", JsonString);
-                _logger.LogInformation("AepsInstantPayService CashDeposit-REQ: {Request}", JsonString);
+                WriteLogToFile("AepsInstantPayService CashDeposit-REQ", MaskedJson(cashDepositReq));
+                _logger.LogInformation("AepsInstantPayService CashDeposit-REQ: {Request}", MaskedJson(cashDepositReq));
                 string strResponse = await _httpService.PostAsync<string>("fi/aeps/cashDeposit", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService CashDeposit-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService CashDeposit-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));
@@ -320,8 +335,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             try
             {
                 string JsonString = JsonConvert.SerializeObject(balanceInquiry);
-                WriteLogToFile("AepsInstantPayService BalanceInquiry-REQ", JsonString);
-                _logger.LogInformation("AepsInstantPayService BalanceInquiry-REQ: {Request}", JsonString);
+                WriteLogToFile("AepsInstantPayService BalanceInquiry-REQ", MaskedJson(balanceInquiry));
+                _logger.LogInformation("AepsInstantPayService BalanceInquiry-REQ: {Request}", MaskedJson(balanceInquiry));
                 string strResponse = await _httpService.PostAsync<string>("fi/aeps/balanceInquiry", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService BalanceInquiry-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService BalanceInquiry-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));
@@ -337,8 +352,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             try
             {
                 string JsonString = JsonConvert.SerializeObject(miniStatementReq);
-                WriteLogToFile("AepsInstantPayService MiniStatement-REQ", JsonString);
-                _logger.LogInformation("InstantPayService MiniStatement-REQ: {Request}", JsonString);
+                WriteLogToFile("AepsInstantPayService MiniStatement-REQ", MaskedJson(miniStatementReq));
+                _logger.LogInformation("InstantPayService MiniStatement-REQ: {Request}", MaskedJson(miniStatementReq));
                 string strResponse = await _httpService.PostAsync<string>("fi/aeps/miniStatement", JsonString, "application/json");
                 WriteLogToFile("AepsInstantPayService MiniStatement-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService MiniStatement-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));

@@ -93,8 +93,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
         {
             string rsp = "", reqraw = "";
             string utrnnumber = "", bankrefno = "", status = "";
-            // Fixed fee of 25 stored on every transaction; it is not added to the amount checked
-            // against the balance.
+            // Fixed fee of 25 stored on every transaction and added to the amount checked against
+            // the balance.
             int trnfee = 25;
             BxPayoutResponse response = new BxPayoutResponse();
             //check Partner have wallet balance
@@ -103,7 +103,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
             if (userbalance == null)
                 throw new Exception("Somthing went wrong, try again later.");
             //has?
-            if (userbalance.AvailBal < Convert.ToDecimal(request.amount))
+            if (userbalance.AvailBal < Convert.ToDecimal(request.amount) + trnfee)
             {
                 //nope - show msg that you dont have enuf balance in wallet...
                 response.Status = "F";
@@ -202,7 +202,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
                     {
                         response.TranDesc = "Technical Error. Please try later";
                     }
-                    response.Reason = transactionModel.TranDesc;
+                    response.Reason = response.TranDesc;
                     response.Status = "F";
                 }
                 else
@@ -217,6 +217,21 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
                     response.Status = "P";
                 }
                 response.TranId = transactionModel.TranId;
+                // A success settles the stored transaction and a failure refunds it; a pending one
+                // stays as it is.
+                transactionModel.TranReference = response.TranReference;
+                transactionModel.TranReference1 = response.TranReference1;
+                transactionModel.TranDesc = response.TranDesc;
+                if (response.Status == "S")
+                {
+                    transactionModel.Status = "S";
+                    transactionModel.IsComm = "N";
+                    await _transactionDbService.TransactionUpdate(transactionModel);
+                }
+                else if (response.Status == "F")
+                {
+                    await _transactionDbService.TransactionRefund(transactionModel);
+                }
                 return response;
             }
             catch (Exception ex)

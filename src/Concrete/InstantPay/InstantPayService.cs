@@ -95,9 +95,9 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
             var response = await _httpService.PostAsync<string>(_configModel.BillerListEndpoint, serializeObject, "application/json");
             WriteLogToFile("InstantPay-GetBillerListAsync-ClientCallResponse", response);
             // A failed HTTP call yields a null response string here, since PostAsync returns
-            // default on non-success.
-            BBPSBillerClientModel billerClientRes = response.DeserializeWithSystemText<BBPSBillerClientModel>();
-            if (billerClientRes.Data != null)
+            // default on non-success, and so an empty list.
+            BBPSBillerClientModel billerClientRes = response?.DeserializeWithSystemText<BBPSBillerClientModel>();
+            if (billerClientRes?.Data != null)
             {
                 return billerClientRes.Data.Records;
             }
@@ -162,8 +162,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                 }
                 catch (Exception)
                 {
-                    // Logging failures are rethrown, so a file error aborts the calling operation.
-                    throw;
+                    // Logging failures are swallowed, so a file error never aborts the calling
+                    // operation.
                 }
             }
         }
@@ -196,8 +196,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                 {
                     throw new Exception("Somthing went wrong, try again later.");
                 }
-                // Compares against the amount alone; the fee set below is not part of this check.
-                if (balance.AvailBal < Convert.ToDecimal(request.transactionAmount))
+                // Compares against the amount plus the fee that is set below.
+                if (balance.AvailBal < Convert.ToDecimal(request.transactionAmount) + (request.categoryId.ToUpper() == "C15" ? 25 : 0))
                 {
                     response.Status = "F";
                     response.ResponseMessage = "Insufficient wallet balance, please topup you wallet";
@@ -240,13 +240,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                 var serResponse = await _httpService.PostAsync<InstantPayBillPayRequest, string>(_configModel.BillPayEndpoint, request);
                 WriteLogToFile("InstantPay-BillPayAsync-ClientCallResponse", serResponse);
 
-                var billPayRes = serResponse.DeserializeWithSystemText<InstantPayBillPayClientResponse>();
-                transactionModel.TranReference = billPayRes.Orderid;
-                transactionModel.TranReference1 = billPayRes.Data?.TxnReferenceId;
-                transactionModel.TranDesc = billPayRes.Status;
+                var billPayRes = serResponse?.DeserializeWithSystemText<InstantPayBillPayClientResponse>();
+                transactionModel.TranReference = billPayRes?.Orderid;
+                transactionModel.TranReference1 = billPayRes?.Data?.TxnReferenceId;
+                transactionModel.TranDesc = billPayRes?.Status;
                 // Any status code other than these three leaves the status "P", which is then
-                // updated like a success and not refunded.
-                switch (billPayRes.Statuscode)
+                // updated like a success and not refunded; no answer at all counts as "ERR".
+                switch (billPayRes?.Statuscode ?? "ERR")
                 {
                     case "TXN":
                         transactionModel.Status = "S";
@@ -285,14 +285,14 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
             catch (Exception ex)
             {
                 WriteLogToFile("InstantPay-BillPayAsync-Error", ex.Message);
-                _logger.LogError($"InstantPayService-BillPayAsync-Error: {ex.Message}", ex);
+                _logger.LogError(ex, $"InstantPayService-BillPayAsync-Error: {ex.Message}");
                 throw;
             }
         }
 
         /// <summary>
         /// Records a debit with a fixed fee of 25, sends an IMPS payout, and maps only "TXN" to
-        /// success.
+        /// success; any other outcome is refunded.
         /// </summary>
         public async Task<BxPayoutResponse> PayoutPayment(IPayPayoutRequest request)
         {
@@ -304,7 +304,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
             {
                 throw new Exception("Somthing went wrong, try again later.");
             }
-            if (balance.AvailBal < Convert.ToDecimal(request.Amount))
+            if (balance.AvailBal < Convert.ToDecimal(request.Amount) + tranFee)
             {
                 transactionResponse.Status = "F";
                 transactionResponse.ResponseMessage = "Insufficient wallet balance, please topup you wallet";
@@ -373,8 +373,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
 
             WriteLogToFile("InstantPayService-PayoutPayment2-RES", response);
             // A null response string deserializes to null, leaving Status unset in the returned
-            // object.
-            var payoutResponse = JsonConvert.DeserializeObject<InstantPayPayoutResponse>(response);
+            // object, and the debit is refunded.
+            var payoutResponse = JsonConvert.DeserializeObject<InstantPayPayoutResponse>(response ?? "");
             if (payoutResponse != null)
             {
                 transactionResponse.TranReference = payoutResponse.Data?.TxnReferenceId;
@@ -390,8 +390,20 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                     transactionResponse.Status = "F";
                 }
             }
-            // This method never updates or refunds the stored transaction, whatever the payout
-            // outcome.
+            // A success settles the stored transaction; anything else refunds it.
+            transactionModel.TranReference = transactionResponse.TranReference;
+            transactionModel.TranReference1 = transactionResponse.TranReference1;
+            transactionModel.TranDesc = transactionResponse.TranDesc;
+            if (transactionResponse.Status == "S")
+            {
+                transactionModel.Status = "S";
+                transactionModel.IsComm = "N";
+                await _transactionDbService.TransactionUpdate(transactionModel);
+            }
+            else
+            {
+                await _transactionDbService.TransactionRefund(transactionModel);
+            }
             return transactionResponse;
             #endregion
         }
