@@ -78,7 +78,7 @@ rzp.MapGet("/payments/{id}", (string id) => held.TryGetValue("rzp-pay:" + id, ou
 // ---- EaseBuzz (wallet) and Easebuzz Edu: form posts signed with a SHA-512 hash; links start unpaid.
 string[] udfs = [.. Enumerable.Range(1, 10).Select(i => "udf" + i)];
 Easebuzz("easebuzz", C("EaseBuzz:Key"), C("EaseBuzz:Salt"), ["key", "txnid", "amount", "productinfo", "firstname", "email", .. udfs]);
-Easebuzz("easebuzzedu", C("EasebuzzEdu:Key"), C("EasebuzzEdu:Salt"), ["key", "phone", "txnid", "amount", "productinfo", "firstname", "email", .. udfs]);
+Easebuzz("easebuzzedu", C("EasebuzzEdu:Key"), C("EasebuzzEdu:Salt"), ["key", "txnid", "amount", "productinfo", "firstname", "email", .. udfs]);
 void Easebuzz(string prefix, string key, string salt, string[] hashFields)
 {
     app.MapPost(prefix + "/payment/initiateLink", async (HttpRequest r) =>

@@ -45,16 +45,20 @@ namespace DorlaNia.Payment.Api.Tests
         {
             var (topupId, orderId) = await Initiate("CashfreeFtPg/InitiatePayment");
             Assert.Equal((42, orderId), api.Query<(int, string)>("SELECT service_id, order_id FROM partner_topups WHERE topup_id = @topupId", new { topupId }));
-            object Webhook(double amount) => new
+            object Webhook(double amount, object method, string order = null) => new
             {
                 data = new
                 {
-                    order = new { order_id = orderId, order_amount = amount },
-                    payment = new { cf_payment_id = 5001, payment_status = "SUCCESS", payment_message = "ok", bank_reference = "B1", payment_method = new { card = new { card_number = "XXXX1111", card_network = "visa", card_type = "credit_card", card_sub_type = "R", card_bank_name = "HDFC" } } }
+                    order = new { order_id = order ?? orderId, order_amount = amount },
+                    payment = new { cf_payment_id = 5001, payment_status = "SUCCESS", payment_message = "ok", bank_reference = "B1", payment_method = method }
                 }
             };
-            Assert.False(await Settles(topupId, 100m, () => Notify("CashfreeFtPg/TxnNotify", Webhook(99))));
-            Assert.True(await Settles(topupId, 100m, () => Notify("CashfreeFtPg/TxnNotify", Webhook(100))));
+            var card = new { card = new { card_number = "XXXX1111", card_network = "visa", card_type = "credit_card", card_sub_type = "R", card_bank_name = "HDFC" } };
+            Assert.False(await Settles(topupId, 100m, () => Notify("CashfreeFtPg/TxnNotify", Webhook(99, card))));
+            Assert.True(await Settles(topupId, 100m, () => Notify("CashfreeFtPg/TxnNotify", Webhook(100, card))));
+
+            var (upiTopupId, upiOrderId) = await Initiate("CashfreeFtPg/InitiatePayment");
+            Assert.True(await Settles(upiTopupId, 100m, () => Notify("CashfreeFtPg/TxnNotify", Webhook(100, new { upi = new { upi_id = "asha@upi" } }, upiOrderId))));
         }
 
         [Fact]
@@ -65,12 +69,12 @@ namespace DorlaNia.Payment.Api.Tests
             {
                 ["txnid"] = orderId, ["amount"] = "100.00", ["status"] = "success", ["email"] = "a@example.com", ["firstname"] = "Asha", ["productinfo"] = "Payment",
                 ["error"] = "", ["easepayid"] = "E1", ["bank_ref_num"] = "B1", ["cardnum"] = "XXXX1111", ["name_on_card"] = "Asha",
-                ["card_details"] = "{\"bank_name\":\"HDFC\",\"card_type\":\"credit\",\"card_brand\":\"VISA\"}"
+                ["card_details"] = "{\"bank_name\":\"HDFC\",\"card_brand\":\"VISA\"}"
             };
             for (var i = 1; i <= 10; i++)
                 form["udf" + i] = "";
             form["hash"] = "0";
-            Assert.False(await Settles(topupId, 100m, () => Notify("EasebuzzEduPg/TxnNotify", new FormUrlEncodedContent(form))));
+            Assert.False(await Settles(topupId, 100m, async () => Assert.False((bool)(await Notify("EasebuzzEduPg/TxnNotify", new FormUrlEncodedContent(form)))["status"])));
             form["hash"] = Encryption_Decryption.SHAEncrypt("easebuzzedu-salt|success" + new string('|', 11) + "a@example.com|Asha|Payment|100.00|" + orderId + "|easebuzzedu-key");
             Assert.True(await Settles(topupId, 100m, () => Notify("EasebuzzEduPg/TxnNotify", new FormUrlEncodedContent(form))));
         }
@@ -82,7 +86,7 @@ namespace DorlaNia.Payment.Api.Tests
             object Webhook(string status) => new
             {
                 @event = "payment_token_paid", mtx = orderId, amount = 100, status,
-                payment = new { id = "P1", payment_error_description = "", card = new { card_network = "VISA" }, payment_instrument = new { type_name = "card" }, bank_reference_details = new { pg_transaction_id = "PG1" } }
+                payment = new { id = "P1", payment_error_description = "", payment_instrument = new { type_name = "upi" }, bank_reference_details = new { pg_transaction_id = "PG1" } }
             };
             Assert.False(await Settles(topupId, 100m, () => Notify("OpenMoneyPg/TxnNotify", Webhook("pending"))));
             Assert.True(await Settles(topupId, 100m, () => Notify("OpenMoneyPg/TxnNotify", Webhook("paid"))));
@@ -107,18 +111,21 @@ namespace DorlaNia.Payment.Api.Tests
         public async Task Worldline_EncryptedWebhookSettlesAndAcknowledges_AndAMismatchedAmountEndsInZero()
         {
             var (topupId, orderId) = await Initiate("WorldlinePg/InitiatePayment");
+            var (otherTopupId, otherOrderId) = await Initiate("WorldlinePg/InitiatePayment");
             Assert.StartsWith("http://127.0.0.1:5080/worldline/pay?", api.Query<string>("SELECT payment_link FROM partner_topups WHERE topup_id = @topupId", new { topupId }));
-            async Task<string> Webhook(string amount)
+            async Task<string> Webhook(string amount, string status = "0300", string queryReference = null)
             {
                 using var aes = Aes.Create();
                 aes.Key = Encoding.UTF8.GetBytes("worldline-key-0123456789abcdefgh");
-                var message = $"txn_status=0300|txn_msg=success|txn_err_msg=|clnt_txn_ref={orderId}|tpsl_bank_cd=470|tpsl_txn_id=T1|txn_amt={amount}|clnt_rqst_meta={{itc:x}}{{email:a@example.com}}|BankTransactionID=B1";
+                var message = $"txn_status={status}|txn_msg=success|txn_err_msg=|clnt_txn_ref={orderId}|tpsl_bank_cd=470|tpsl_txn_id=T1|txn_amt={amount}|clnt_rqst_meta={{itc:x}}{{email:a@example.com}}|BankTransactionID=B1";
                 var msg = Convert.ToHexString(aes.EncryptCbc(Encoding.UTF8.GetBytes(message), Encoding.UTF8.GetBytes("worldline-iv-012")));
-                return (string)(await Notify($"WorldlinePg/TxnNotify?msg={msg}&clnt_txn_ref={orderId}", new { }))["data"];
+                return (string)(await Notify($"WorldlinePg/TxnNotify?msg={msg}&clnt_txn_ref={queryReference ?? orderId}", new { }))["data"];
             }
             string answer = null;
             Assert.False(await Settles(topupId, 100m, async () => answer = await Webhook("99.00")));
             Assert.Equal(orderId + "|470|0", answer);
+            Assert.False(await Settles(otherTopupId, 100m, () => Webhook("100.00", queryReference: otherOrderId)));
+            Assert.False(await Settles(topupId, 100m, () => Webhook("100.00", "0398")));
             Assert.True(await Settles(topupId, 100m, async () => answer = await Webhook("100.00")));
             Assert.Equal(orderId + "|470|1", answer);
         }
@@ -137,6 +144,8 @@ namespace DorlaNia.Payment.Api.Tests
                 Assert.Equal(("P1", serviceId, "P"), api.Query<(string, int, string)>(
                     "SELECT p.usercode, t.service_id, t.status FROM partner_topups t JOIN partners p ON p.id = t.partner_id WHERE t.topup_id = @topupId", new { topupId }));
             }
+            foreach (var route in new[] { "DorlaNiaPg/CreateOpenMoneyPayment", "NorlaVikPg/InitiateOpenMoneyPayment" })
+                Assert.Equal("No data", (string)(await api.Call("api/v1/" + route, Payer(amount: 0)))["message"]);
         }
 
         [Fact]

@@ -76,9 +76,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         #region Functions
         private string GenerateOrderId()
         {
-            Random random = new Random();
-            int orderId = random.Next(1000000, 9999999);
-            return "ORD" + orderId.ToString();
+            return "ORD" + Guid.NewGuid().ToString("N");
         }
 
         private async Task<PgRequestModel> AssignAndInsert(CashfreeInitiatePaymentRequest request, string orderId, string checkoutUrl)
@@ -145,13 +143,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
                     }
                     string beneBankName = string.Empty;
-                    if (txnDetails.Data.Payment.PaymentMethod.Card.CardSubType == "B" || txnDetails.Data.Payment.PaymentMethod.Card.CardSubType == "C")
+                    if (txnDetails.Data.Payment.PaymentMethod.Card?.CardSubType == "B" || txnDetails.Data.Payment.PaymentMethod.Card?.CardSubType == "C")
                     {
-                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card.CardBankName + "/Corporate " + txnDetails.Data.Payment.PaymentMethod.Card.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card.CardType;
+                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card?.CardBankName + "/Corporate " + txnDetails.Data.Payment.PaymentMethod.Card?.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card?.CardType;
                     }
                     else
                     {
-                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card.CardBankName + "/" + txnDetails.Data.Payment.PaymentMethod.Card.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card.CardType;
+                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card?.CardBankName + "/" + txnDetails.Data.Payment.PaymentMethod.Card?.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card?.CardType;
                     }
 
                     PartnerTopupAutoUpdateModel autoUpdateModel = new PartnerTopupAutoUpdateModel()
@@ -159,7 +157,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         TopupId = topupRequest.TopupId,
                         Amount = topupRequest.Amount,
                         TopupMode = 5,
-                        BeneAccount = txnDetails.Data.Payment.PaymentMethod.Card.CardNumber,
+                        BeneAccount = txnDetails.Data.Payment.PaymentMethod.Card?.CardNumber,
                         DepositeBank = "",
                         TranRef = Convert.ToString(txnDetails.Data.Payment.CfPaymentId),
                         BankTxnNo = txnDetails.Data.Payment.BankReference,

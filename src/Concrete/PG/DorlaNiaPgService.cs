@@ -64,7 +64,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.OpenMoneyFtPg.PaymentEndpoint, p);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateOpenMoneyPayment-RES", JsonConvert.SerializeObject(clientResult));
 
-            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data.CheckoutUrl))
+            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
             {
                 return clientResult.Data;
             }
@@ -91,7 +91,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.UnlimitFtPg.PaymentEndpoint, p);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateUnlimitFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
-            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data.CheckoutUrl))
+            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
             {
                 return clientResult.Data;
             }
@@ -117,7 +117,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.CashfreeFtPg.PaymentEndpoint, p);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
-            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data.CheckoutUrl))
+            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
             {
                 return clientResult.Data;
             }
@@ -143,7 +143,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.WorldlineFtPg.PaymentEndpoint, p);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
-            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data.CheckoutUrl))
+            if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
             {
                 return clientResult.Data;
             }

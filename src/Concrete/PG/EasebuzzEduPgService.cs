@@ -68,7 +68,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             _loggingService.WriteLogToFile("EasebuzzEduPgService-InitiatePayment-RES", JsonConvert.SerializeObject(result));
 
            
-            if (result != null && !string.IsNullOrWhiteSpace(result.Data))
+            // Status 1 is the gateway's success; on a refusal Data holds its error text.
+            if (result != null && result.Status == 1 && !string.IsNullOrWhiteSpace(result.Data))
             {
                 var checkoutUrl = PayUrl(result.Data);
                 var initiatepayInfo = await AssignAndInsert(request, orderId, checkoutUrl);
@@ -112,7 +113,6 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
             string hash = Encryption_Decryption.SHAEncrypt(
                 _easebuzzEduPgConfig.Key + "|" +
-                payload["phone"] + "|" +
                 payload["txnid"] + "|" +
                 payload["amount"] + "|" +
                 payload["productinfo"] + "|" +
@@ -253,7 +253,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                             JObject jsondata = JObject.Parse(txnDetails.card_details);
                             JToken? BankName = jsondata.SelectToken("bank_name");
 
-                            var paymentType = jsondata.SelectToken("card_type").ToString().ToUpper();
+                            var paymentType = jsondata.SelectToken("card_type")?.ToString().ToUpper();
                             var cardNetwork = jsondata.SelectToken("card_brand");
 
                             remarks = BankName + "/" + paymentType + "/" + cardNetwork;
@@ -293,6 +293,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             catch (Exception ex)
             {
                 _loggingService.WriteLogToFile("EasebuzzEduPgService-TxnNotify-Error", JsonConvert.SerializeObject(ex));
+                throw;
             }
         }
     }

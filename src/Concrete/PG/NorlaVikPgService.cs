@@ -80,7 +80,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             _loggingService.WriteLogToFile("NorlaVikPgService:InitiatePayment-" + endpoint + "-RES", JsonConvert.SerializeObject(result));
 
 
-            if (result != null && !string.IsNullOrWhiteSpace(result.Data.CheckoutUrl))
+            if (result != null && !string.IsNullOrWhiteSpace(result.Data?.CheckoutUrl))
             {
                 return result.Data;
             }

@@ -145,7 +145,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                             status = "A";
                            
                             var remarks = string.Empty;
-                            remarks = txnDetails.Payment.Card.CardNetwork + "/" + txnDetails.Payment.PaymentInstrument.TypeName;
+                            remarks = txnDetails.Payment.Card?.CardNetwork + "/" + txnDetails.Payment.PaymentInstrument.TypeName;
 
                             var partnerTopupAutoUpdateModel = new PartnerTopupAutoUpdateModel
                             {

@@ -43,6 +43,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                 throw new Exception("Invalid name");
 
             var accessTokenResponse = await GenerateTokenAsync();
+            if (accessTokenResponse == null)
+                return null;
             var requestBody = new UnlimitRequestPayload
             {
                 Request = new RequestModel { Id = "Unlimit_" + Guid.NewGuid().ToString().Substring(0, 6), Time = DateTime.UtcNow },

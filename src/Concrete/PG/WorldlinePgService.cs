@@ -111,7 +111,9 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     var txnDetails = ParseWebhookPayload(decryptedResponse);
                     // Log the details
                     _loggingService.WriteLogToFile("WorldlinePgService-TxnNotify-ParsedResponse", JsonConvert.SerializeObject(txnDetails));
-                    if (txnDetails != null)
+                    // The reference inside the encrypted message must name the same topup as the
+                    // query, so that one topup's message cannot settle another.
+                    if (txnDetails != null && txnDetails.ClntTxnRef == queryParams.clnt_txn_ref)
                     {
                         response = queryParams.clnt_txn_ref + "|" + txnDetails.TpslBankCd + "|0";
                         var filter = new PartnerTopupFilterRequest
@@ -136,6 +138,10 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         if (txnDetails.TxnStatus == "0300")//Success
                         {
                             status = "A";
+                        }
+                        else if (txnDetails.TxnStatus == "0398" || txnDetails.TxnStatus == "0396")//Initiated or awaited: still pending
+                        {
+                            status = "P";
                         }
                         else
                         {

@@ -222,8 +222,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
                         response.Card.Entity = card.entity;
                         response.Card.Last4 = "XXXX XXXX XXXX " + card.last4;
                         response.Card.Network = card.network;
-                        // SubType is never set from the gateway data in this method, so this check
-                        // reads whatever the response object starts with.
+                        response.Card.SubType = card.sub_type;
                         if (response.Card.SubType == "business")
                         {
                             response.Card.Type = "Corporate "+response.Card.Network + "/" + card.type ;
@@ -254,7 +253,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
                             BeneAccount = response.Card.Last4,
                             DepositeBank = "",
                             TranRef = model.TransactionId,
-                            BankTxnNo = model.OrderId,
+                            BankTxnNo = topupData.OrderId,
                             Remarks = response.Message,
                             Status = "A",
                             DepBankBranch = response.Card.Type,
