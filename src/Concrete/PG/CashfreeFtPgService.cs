@@ -145,7 +145,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     string beneBankName = string.Empty;
                     if (txnDetails.Data.Payment.PaymentMethod.Card?.CardSubType == "B" || txnDetails.Data.Payment.PaymentMethod.Card?.CardSubType == "C")
                     {
-                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card?.CardBankName + "/Corporate " + txnDetails.Data.Payment.PaymentMethod.Card?.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card?.CardType;
+                        beneBankName = txnDetails.Data.Payment.PaymentMethod.Card.CardBankName + "/Corporate " + txnDetails.Data.Payment.PaymentMethod.Card.CardNetwork + "/" + txnDetails.Data.Payment.PaymentMethod.Card.CardType;
                     }
                     else
                     {
