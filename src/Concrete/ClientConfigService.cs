@@ -14,9 +14,9 @@ namespace DorlaNia.Payment.Api.Services.Concrete
     {
         private readonly IClientConfigRepository _clientConfigRepository;
 
-        public ClientConfigService(IClientConfigRepository clientConfigDbervices)
+        public ClientConfigService(IClientConfigRepository clientConfigRepository)
         {
-            _clientConfigRepository = clientConfigDbervices;
+            _clientConfigRepository = clientConfigRepository;
         }
 
         public async Task<DorlaNia.Payment.Api.Models.Account.ClientConfigurationModel> GetClientConfigByUsercode(string usercode)

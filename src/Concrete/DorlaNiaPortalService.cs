@@ -27,13 +27,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete
         public DorlaNiaPortalService(
             IWalletDbServices walletDbServices,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             IHttpServiceFactory<DorlaNiaPortalHttpClientProvider> httpServiceFactory,
             DorlaNiaPortalConfig dorlaNiaPortalConfig,
             ILoggingService loggingService
         )
         {
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             _userService = userService;
             _httpService = httpServiceFactory.GetHttpService();

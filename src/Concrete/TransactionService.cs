@@ -19,12 +19,12 @@ namespace DorlaNia.Payment.Api.Services.Concrete
         public TransactionService(
             ITransactionDbService transactionDbService,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             ILoggingService loggingService
             
             )
         {
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             _transactionDbService = transactionDbService;
             _userService = userService;
             _loggingService = loggingService;

@@ -38,7 +38,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
         private readonly IHttpContextHelper _httpContextHelper;
         private readonly ITransactionDbService _transactionDbService;
         private readonly IUserDbServices _userDbServices;
-        private readonly IInstantPayRepo _IInstantPayRepo;
+        private readonly IInstantPayRepo _instantPayRepo;
         private readonly ILogger<AepsInstantPayService> _logger;
         #endregion
         #region cons.
@@ -54,7 +54,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             _httpContextHelper = httpContextHelper;
             _transactionDbService = transactionDbService;
             _userDbServices = userDbServices;
-            _IInstantPayRepo = instantPayRepo;
+            _instantPayRepo = instantPayRepo;
             _logger = logger;
         }
         #endregion
@@ -195,7 +195,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
                         ResponseData = strResponse
                     };
                     _logger.LogInformation("AepsInstantPayService AgentOutletOTPSubmit-AddPartnerOutletId: {instantPayOutletAddModel}", JsonConvert.SerializeObject(instantPayOutletAddModel));
-                    await _IInstantPayRepo.AddPartnerOutletId(instantPayOutletAddModel);
+                    await _instantPayRepo.AddPartnerOutletId(instantPayOutletAddModel);
                 }
                 return strResponse;
             }
@@ -214,7 +214,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
             {
                 WriteLogToFile("AepsInstantPayService ListPartnerOutletId-REQ", JsonConvert.SerializeObject(instantPayOutletAddModel));
                 _logger.LogInformation("AepsInstantPayService ListPartnerOutletId-REQ: {instantPayOutletAddModel}", JsonConvert.SerializeObject(instantPayOutletAddModel));
-                var obj = await _IInstantPayRepo.ListPartnerOutletId(instantPayOutletAddModel);
+                var obj = await _instantPayRepo.ListPartnerOutletId(instantPayOutletAddModel);
 
 
                 return obj ?? new List<InstantPayOutletAddResponseModel>();

@@ -21,12 +21,12 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BharatConnect
         public BharatConnectService(
             ILoggingService loggingService,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             IHttpServiceFactory<Services.Concrete.Http.HttpClientProvider.BharatConnectHttpClientProvider> httpServiceFactory,
             BharatConnectConfig bharatConnectConfig)
         {
             _logger = loggingService;
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             this._bharatConnectConfig = bharatConnectConfig;
             _httpService = httpServiceFactory.GetHttpService();
         }

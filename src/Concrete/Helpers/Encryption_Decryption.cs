@@ -23,8 +23,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
             // hash null.
             if (SHAType == "SHA512")
             {
-                var hashstring = new SHA512Managed();
-                hash = hashstring.ComputeHash(bytes);
+                var sha512 = new SHA512Managed();
+                hash = sha512.ComputeHash(bytes);
             }
             else if (SHAType == "SHA256")
             {

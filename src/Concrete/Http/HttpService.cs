@@ -178,14 +178,14 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Http
                 var headers = httpResponse.RequestMessage.Headers;
                 var headerString = headers?.SerializeWithSystemText();
 
-                var request1 = httpResponse.RequestMessage.Content;
-                if (request1 != null)
+                var requestContent = httpResponse.RequestMessage.Content;
+                if (requestContent != null)
                 {
-                    var ax = await httpResponse.RequestMessage.Content?.ReadAsStringAsync();
+                    var requestBody = await httpResponse.RequestMessage.Content?.ReadAsStringAsync();
                 }
 
 
-                var requestBody = await httpResponse.Content?.ReadAsStringAsync();
+                var responseBody = await httpResponse.Content?.ReadAsStringAsync();
             }
             catch (Exception ex)
             {

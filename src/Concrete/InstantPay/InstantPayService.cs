@@ -30,7 +30,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
         private readonly IHttpContextHelper _httpContextHelper;
         private readonly ITransactionDbService _transactionDbService;
         private readonly IUserDbServices _userDbServices;
-        private readonly IInstantPayRepo _IInstantPayRepo;
+        private readonly IInstantPayRepo _instantPayRepo;
         private readonly ILogger<InstantPayService> _logger;
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
             _httpContextHelper = httpContextHelper;
             _transactionDbService = transactionDbService;
             _userDbServices = userDbServices;
-            _IInstantPayRepo = instantPayRepo;
+            _instantPayRepo = instantPayRepo;
             _logger = logger;
             Latitude = "34.2335";
             Longitude = "12.3325";
@@ -365,8 +365,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
             payoutReq.Remarks = "Remark";
 
 
-            var requestSerlz = JsonConvert.SerializeObject(payoutReq);
-            WriteLogToFile("InstantPayService-PayoutPayment2-REQ", requestSerlz);
+            var requestSerialized = JsonConvert.SerializeObject(payoutReq);
+            WriteLogToFile("InstantPayService-PayoutPayment2-REQ", requestSerialized);
 
             // The endpoint path is relative to the client's base address.
             response = await _httpService.PostAsync<InstantPayPayoutRequest, string>("payments/payout", payoutReq);

@@ -22,16 +22,16 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 {
     public class AutoPePgService : IAutoPePgService
     {
-        IHttpContextHelper cg;
+        readonly IHttpContextHelper _httpContextHelper;
         private readonly IWalletDbServices _walletDbServices;
         private readonly IUserService _userService;
         private readonly IHttpService _httpService;
         private readonly AutoPeConfig _autoPeConfig;
         private readonly ILoggingService _loggingService;
 
-        public AutoPePgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, IHttpServiceFactory<AutoPeHttpClientProvider> httpServiceFactory, AutoPeConfig autoPeConfig, ILoggingService loggingService)
+        public AutoPePgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper, IHttpServiceFactory<AutoPeHttpClientProvider> httpServiceFactory, AutoPeConfig autoPeConfig, ILoggingService loggingService)
         {
-            cg = _httpContextHelper;
+            _httpContextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             _userService = userService;
             _httpService = httpServiceFactory.GetHttpService();
@@ -41,7 +41,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
         private SessionDataModel UserData
         {
-            get { return cg?.UserData; }
+            get { return _httpContextHelper?.UserData; }
         }
 
 
@@ -49,7 +49,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         {
             if (request.Name.Length < 1) { throw new Exception("Invalid name"); }
 
-            AutoPeInitiatePaymentPayload p = new AutoPeInitiatePaymentPayload()
+            AutoPeInitiatePaymentPayload payload = new AutoPeInitiatePaymentPayload()
             {
                 CustomerDetails = new CustomerDetails() { CustomerAddress = "", CustomerEmail = request.Email, CustomerId = "", CustomerPhone = request.Mobile },
                 OrderAmount = request.Amount,
@@ -62,8 +62,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                 ReturnBaseUrl = _autoPeConfig.RedirectUrl
             };
 
-            _loggingService.WriteLogToFile("AutoPePgService:InitiatePayment-REQ", JsonConvert.SerializeObject(p));
-            AutoPeInitiatePaymentResponse clientResult = await _httpService.PostAsync<AutoPeInitiatePaymentPayload, AutoPeInitiatePaymentResponse>(_autoPeConfig.PaymentEndpoint, p);
+            _loggingService.WriteLogToFile("AutoPePgService:InitiatePayment-REQ", JsonConvert.SerializeObject(payload));
+            AutoPeInitiatePaymentResponse clientResult = await _httpService.PostAsync<AutoPeInitiatePaymentPayload, AutoPeInitiatePaymentResponse>(_autoPeConfig.PaymentEndpoint, payload);
             _loggingService.WriteLogToFile("AutoPePgService:InitiatePayment-RES", JsonConvert.SerializeObject(clientResult));
 
             if (clientResult != null && clientResult.OrderStatus == "ACTIVE" && !string.IsNullOrWhiteSpace(clientResult.CheckoutUrl))

@@ -23,16 +23,16 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 {
     public class CashfreeFtPgService : ICashfreeFtPgService
     {
-        IHttpContextHelper ch;
+        readonly IHttpContextHelper _httpContextHelper;
         private readonly IWalletDbServices _walletDbServices;
         private readonly IUserService _userService;
         private readonly IHttpService _httpService;
         private readonly CashfreeConfig _cashfreeConfig;
         private readonly ILoggingService _loggingService;
 
-        public CashfreeFtPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, IHttpServiceFactory<CashfreeFtPgHttpClientProvider> httpServiceFactory, CashfreeConfig cashfreeConfig, ILoggingService loggingService)
+        public CashfreeFtPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper, IHttpServiceFactory<CashfreeFtPgHttpClientProvider> httpServiceFactory, CashfreeConfig cashfreeConfig, ILoggingService loggingService)
         {
-            ch = _httpContextHelper;
+            _httpContextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             _userService = userService;
             _httpService = httpServiceFactory.GetHttpService();
@@ -42,7 +42,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
         private SessionDataModel UserData
         {
-            get { return ch?.UserData; }
+            get { return _httpContextHelper?.UserData; }
         }
 
 

@@ -22,16 +22,16 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 {
     public class DorlaNiaPgService : IDorlaNiaPgService
     {
-        IHttpContextHelper ci;
+        readonly IHttpContextHelper _httpContextHelper;
         private readonly IWalletDbServices _walletDbServices;
         private readonly IUserService _userService;
         private readonly IHttpService _httpService;
         private readonly DorlaNiaClientConfig _dorlaNiaClientConfig;
         private readonly ILoggingService _loggingService;
 
-        public DorlaNiaPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, IHttpServiceFactory<Services.Concrete.Http.HttpClientProvider.DorlaNiaHttpClientProvider> httpServiceFactory, DorlaNiaClientConfig dorlaNiaClientConfig, ILoggingService loggingService)
+        public DorlaNiaPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper, IHttpServiceFactory<Services.Concrete.Http.HttpClientProvider.DorlaNiaHttpClientProvider> httpServiceFactory, DorlaNiaClientConfig dorlaNiaClientConfig, ILoggingService loggingService)
         {
-            ci = _httpContextHelper;
+            _httpContextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             _userService = userService;
             _httpService = httpServiceFactory.GetHttpService();
@@ -41,7 +41,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
         private SessionDataModel UserData
         {
-            get { return ci?.UserData; }
+            get { return _httpContextHelper?.UserData; }
         }
 
 
@@ -49,7 +49,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         {
             if (request.Name.Length < 1) { throw new Exception("Invalid name"); }
 
-            InitiatePaymentBaseRequest p = new InitiatePaymentBaseRequest()
+            InitiatePaymentBaseRequest payload = new InitiatePaymentBaseRequest()
             {
                 Amount = request.Amount,
                 Email = request.Email,
@@ -60,8 +60,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                 RedirectUri = request.RedirectUri
             };
 
-            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateOpenMoneyPayment-REQ", JsonConvert.SerializeObject(p));
-            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.OpenMoneyFtPg.PaymentEndpoint, p);
+            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateOpenMoneyPayment-REQ", JsonConvert.SerializeObject(payload));
+            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.OpenMoneyFtPg.PaymentEndpoint, payload);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateOpenMoneyPayment-RES", JsonConvert.SerializeObject(clientResult));
 
             if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
@@ -75,7 +75,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         {
             if (request.Name.Length < 1) { throw new Exception("Invalid name"); }
 
-            InitiatePaymentBaseRequest p = new InitiatePaymentBaseRequest()
+            InitiatePaymentBaseRequest payload = new InitiatePaymentBaseRequest()
             {
                 Amount = request.Amount,
                 Email = request.Email,
@@ -87,8 +87,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
 
             };
 
-            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateUnlimitFtPayment-REQ", JsonConvert.SerializeObject(p));
-            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.UnlimitFtPg.PaymentEndpoint, p);
+            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateUnlimitFtPayment-REQ", JsonConvert.SerializeObject(payload));
+            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.UnlimitFtPg.PaymentEndpoint, payload);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateUnlimitFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
             if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
@@ -102,7 +102,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         {
             if (request.Name.Length < 1) { throw new Exception("Invalid name"); }
 
-            InitiatePaymentBaseRequest p = new InitiatePaymentBaseRequest()
+            InitiatePaymentBaseRequest payload = new InitiatePaymentBaseRequest()
             {
                 Amount = request.Amount,
                 Email = request.Email,
@@ -113,8 +113,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                 RedirectUri = request.RedirectUri
             };
 
-            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-REQ", JsonConvert.SerializeObject(p));
-            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.CashfreeFtPg.PaymentEndpoint, p);
+            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-REQ", JsonConvert.SerializeObject(payload));
+            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.CashfreeFtPg.PaymentEndpoint, payload);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
             if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))
@@ -128,7 +128,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         {
             if (request.Name.Length < 1) { throw new Exception("Invalid name"); }
 
-            InitiatePaymentBaseRequest p = new InitiatePaymentBaseRequest()
+            InitiatePaymentBaseRequest payload = new InitiatePaymentBaseRequest()
             {
                 Amount = request.Amount,
                 Email = request.Email,
@@ -139,8 +139,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                 RedirectUri = request.RedirectUri
             };
 
-            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-REQ", JsonConvert.SerializeObject(p));
-            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.WorldlineFtPg.PaymentEndpoint, p);
+            _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-REQ", JsonConvert.SerializeObject(payload));
+            var clientResult = await _httpService.PostAsync<InitiatePaymentBaseRequest, ResponseModel<InitiatePaymentBaseResponse>>(_dorlaNiaClientConfig.WorldlineFtPg.PaymentEndpoint, payload);
             _loggingService.WriteLogToFile("DorlaNiaPgService:CreateCashfreeFtPayment-RES", JsonConvert.SerializeObject(clientResult));
 
             if (clientResult != null && !string.IsNullOrWhiteSpace(clientResult.Data?.CheckoutUrl))

@@ -36,13 +36,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         public EasebuzzEduPgService(
             IWalletDbServices walletDbServices,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             IHttpServiceFactory<EasebuzzEduPgHttpClientProvider> httpServiceFactory,
             EasebuzzEduPgConfig easebuzzEduPgConfig,
             ILoggingService loggingService
             )
         {
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             this._walletDbServices = walletDbServices;
             this._userService = userService;
             this._httpService = httpServiceFactory.GetHttpService();
@@ -251,12 +251,12 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         if (!string.IsNullOrWhiteSpace(txnDetails.card_details))
                         {
                             JObject jsondata = JObject.Parse(txnDetails.card_details);
-                            JToken? BankName = jsondata.SelectToken("bank_name");
+                            JToken? bankName = jsondata.SelectToken("bank_name");
 
                             var paymentType = jsondata.SelectToken("card_type")?.ToString().ToUpper();
                             var cardNetwork = jsondata.SelectToken("card_brand");
 
-                            remarks = BankName + "/" + paymentType + "/" + cardNetwork;
+                            remarks = bankName + "/" + paymentType + "/" + cardNetwork;
                         }
 
                         var partnerTopupAutoUpdateModel = new PartnerTopupAutoUpdateModel

@@ -31,13 +31,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         public NorlaVikPgService(
             IWalletDbServices walletDbServices,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             IHttpServiceFactory<NorlaVikHttpClientProvider> httpServiceFactory,
             NorlaVikClientConfig norlaVikClientConfig,
             ILoggingService loggingService
             )
         {
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             this._walletDbServices = walletDbServices;
             this._userService = userService;
             this._httpService = httpServiceFactory.GetHttpService();

@@ -29,13 +29,13 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         public OpenMoneyPgService(
             IWalletDbServices walletDbServices,
             IUserService userService,
-            IHttpContextHelper _httpContextHelper,
+            IHttpContextHelper httpContextHelper,
             IHttpServiceFactory<OpenMoneyFtPgHttpClientProvider> httpServiceFactory,
             OpenMoneyConfig openMoneyConfig,
             ILoggingService loggingService
             )
         {
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             this._walletDbServices = walletDbServices;
             this._userService = userService;
             this._httpService = httpServiceFactory.GetHttpService();

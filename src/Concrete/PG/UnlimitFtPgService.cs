@@ -26,9 +26,9 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         private readonly IHttpService _httpService;
         private readonly UnlimitFtPgConfig _unlimitFtPgConfig;
         private readonly ILoggingService _loggingService;
-        public UnlimitFtPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, IHttpServiceFactory<UnlimitFtPgHttpClientProvider> httpServiceFactory, UnlimitFtPgConfig unlimitFtPgConfig, ILoggingService loggingService)
+        public UnlimitFtPgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper, IHttpServiceFactory<UnlimitFtPgHttpClientProvider> httpServiceFactory, UnlimitFtPgConfig unlimitFtPgConfig, ILoggingService loggingService)
         {
-            _contextHelper = _httpContextHelper;
+            _contextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             this._userService = userService;
             _httpService = httpServiceFactory.GetHttpService();

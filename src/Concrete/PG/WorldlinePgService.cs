@@ -24,10 +24,10 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
         private readonly IUserService _userService;
         private readonly WorldlinePgConfig _worldlinePgConfig;
         private readonly ILoggingService _loggingService;
-        public WorldlinePgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper,
+        public WorldlinePgService(IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper,
             WorldlinePgConfig worldlinePgConfig, ILoggingService loggingService)
         {
-            _contextHelper = _httpContextHelper;
+            _contextHelper = httpContextHelper;
             _walletDbServices = walletDbServices;
             this._userService = userService;
             _worldlinePgConfig = worldlinePgConfig;
@@ -147,7 +147,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         {
                             status = "X";
                         }
-                        var BeneBankName = string.Empty;
+                        var beneBankName = string.Empty;
 
                         // Add/Update the database
 
@@ -162,7 +162,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                             BankTxnNo = txnDetails.BankTransactionID,
                             Remarks = txnDetails.TxnMsg,
                             Status = status,
-                            BeneBankName = BeneBankName,
+                            BeneBankName = beneBankName,
                             DepositeDate = DateTime.Now.ToString("dd/MM/yyyy"),
                             UserBy = "AUTO",
                             Action = "U"

@@ -24,14 +24,14 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
         private readonly IHttpContextHelper _httpContextHelper;
         private readonly ILogger<RazorpayService> _logger;
         private readonly RazorpayConfig _configModel;
-        public RazorpayService(RazorpayConfig configModel, IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper _httpContextHelper, ILogger<RazorpayService> logger)
+        public RazorpayService(RazorpayConfig configModel, IWalletDbServices walletDbServices, IUserService userService, IHttpContextHelper httpContextHelper, ILogger<RazorpayService> logger)
         {
             // Key and secret come from configuration once per instance, so every call made through
             // this client uses the same credentials.
             _razorpayClient = new RazorpayClient(configModel.Key, configModel.Secret);
             _walletDbServices = walletDbServices;
             _userService = userService;
-            this._httpContextHelper = _httpContextHelper;
+            this._httpContextHelper = httpContextHelper;
             _logger= logger;
             _configModel = configModel;
         }
