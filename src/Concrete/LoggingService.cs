@@ -25,12 +25,11 @@ namespace DorlaNia.Payment.Api.Services.Concrete
                 try
                 {
                     StringBuilder str = new StringBuilder();
-                    str = str.AppendLine(message);
+                    str.AppendLine(message);
                     str.AppendLine("---------------------------------------------------------------------------------------");
-                    var filePath = logPath;
                     // Any write failure is swallowed so that logging never breaks the calling
                     // request.
-                    File.AppendAllText(Path.Combine(filePath, $"lorratro_{actionName.ToLower()}_{DateTime.Now.ToString("ddMMyyyy")}.txt"), str.ToString());
+                    File.AppendAllText(Path.Combine(logPath, $"lorratro_{actionName.ToLower()}_{DateTime.Now.ToString("ddMMyyyy")}.txt"), str.ToString());
                 }
                 catch (Exception)
                 {

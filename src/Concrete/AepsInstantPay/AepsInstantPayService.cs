@@ -235,7 +235,6 @@ namespace DorlaNia.Payment.Api.Services.Concrete.AepsInstantPay
                 string strResponse = await _httpService.GetAsync<string>("fi/remit/out/domestic/banks");
                 WriteLogToFile("AepsInstantPayService BankList-RES", strResponse);
                 _logger.LogInformation("AepsInstantPayService BankList-RES: {strResponse}", JsonConvert.DeserializeObject(strResponse));
-                JsonConvert.DeserializeObject(strResponse);
                 return JObject.Parse(strResponse).ToString();
             }
             catch (Exception ex)

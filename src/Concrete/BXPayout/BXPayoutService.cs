@@ -168,8 +168,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.BXPayout
                 // its transaction.
                 rsp = await _httpService.PostAsync<string>("payout", reqraw, "application/json", transactionModel.TranId.ToString());
 
-                DataSet ds = new DataSet();
-                ds = Helper.JsonStringToDataSet(rsp, 0);
+                DataSet ds = Helper.JsonStringToDataSet(rsp, 0);
 
                 // Assumes the top-level status and message land in the first table; a missing
                 // column throws out of this method.

@@ -39,7 +39,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
                 }
                 else
                 {
-                    dt = (DataTable)JsonConvert.DeserializeObject(jsonString, (typeof(DataTable)));
+                    dt = JsonConvert.DeserializeObject<DataTable>(jsonString);
                 }
 
                 return dt;
@@ -61,8 +61,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Helpers
             {
                 if (iFormat == 0)
                 {
-                    XmlDocument xd = new XmlDocument();
-                    xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":" + jsonString.Trim() + " }");
+                    XmlDocument xd = JsonConvert.DeserializeXmlNode("{\"rootnode\":" + jsonString.Trim() + " }");
                     ds = new DataSet();
                     ds.ReadXml(new XmlNodeReader(xd));
                 }

@@ -157,8 +157,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
                     sb.AppendLine(message);
                     sb.AppendLine("---------------------------------------------------------------------------------------");
-                    string complete = path;
-                    File.AppendAllText(Path.Combine(complete, $"lorratro_{actionName.ToLower()}_{DateTime.Now.ToString("ddMMyyyy")}.txt"), sb.ToString());
+                    File.AppendAllText(Path.Combine(path, $"lorratro_{actionName.ToLower()}_{DateTime.Now.ToString("ddMMyyyy")}.txt"), sb.ToString());
                 }
                 catch (Exception)
                 {
@@ -278,7 +277,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.InstantPay
                 response.TranReference1 = transactionModel.TranReference1;
                 response.TranFee = transactionModel.TranFee;
                 response.TranAmount = transactionModel.TranAmount;
-                response.PartnerId = (long?)transactionModel.PartnerId;
+                response.PartnerId = transactionModel.PartnerId;
                 return response;
 
             }

@@ -1,5 +1,6 @@
 using DorlaNia.Payment.Api.Database.Interfaces;
 using DorlaNia.Payment.Api.Models.Account;
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.AppSettings;
 using DorlaNia.Payment.Api.Models.Identity;
 using DorlaNia.Payment.Api.Models.PG.AutoPe;
@@ -87,7 +88,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     ParentId = 0,
                     TopupType = "C",
                     Amount = request.Amount,
-                    Topupmode = 5,//PG
+                    Topupmode = (short)TopUpModes.Gateway,
                     Remarks = "AutoPe Payment Gateway From Client",
                     DepBankBranch = request.Email + "/" + request.Mobile,
                     DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),

@@ -1,5 +1,6 @@
 using DorlaNia.Payment.Api.Database.Interfaces;
 using DorlaNia.Payment.Api.Models.Account;
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.AppSettings;
 using DorlaNia.Payment.Api.Models.Identity;
 using DorlaNia.Payment.Api.Models.PG;
@@ -90,7 +91,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     ParentId = 0,
                     TopupType = "C",
                     Amount = request.Amount,
-                    Topupmode = 5,//PG
+                    Topupmode = (short)TopUpModes.Gateway,
                     Remarks = "CashfreeFT Payment Gateway",
                     DepBankBranch = request.Email + "/" + request.Mobile,
                     DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),
@@ -126,17 +127,17 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
             {
                 if (topupRequest.Amount == Convert.ToDecimal(txnDetails.Data.Order.OrderAmount))
                 {
-                    string txnStatus = ""; CashfreeTxnStatus cashfreeTxnStatus = (CashfreeTxnStatus)Enum.Parse(typeof(CashfreeTxnStatus), txnDetails.Data.Payment.PaymentStatus);
+                    string txnStatus = ""; CashfreeTxnStatus cashfreeTxnStatus = Enum.Parse<CashfreeTxnStatus>(txnDetails.Data.Payment.PaymentStatus);
                     switch (cashfreeTxnStatus)
                     {
-                        case (CashfreeTxnStatus.SUCCESS):
+                        case CashfreeTxnStatus.SUCCESS:
                             txnStatus = "A";
                             break;
                         case CashfreeTxnStatus.PENDING:
                         case CashfreeTxnStatus.NOT_ATTEMPTED:
                             txnStatus = "P";
                             break;
-                        case (CashfreeTxnStatus.FAILED):
+                        case CashfreeTxnStatus.FAILED:
                         default:
                             txnStatus = "X";
                             break;
@@ -156,7 +157,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     {
                         TopupId = topupRequest.TopupId,
                         Amount = topupRequest.Amount,
-                        TopupMode = 5,
+                        TopupMode = (short)TopUpModes.Gateway,
                         BeneAccount = txnDetails.Data.Payment.PaymentMethod.Card?.CardNumber,
                         DepositeBank = "",
                         TranRef = Convert.ToString(txnDetails.Data.Payment.CfPaymentId),

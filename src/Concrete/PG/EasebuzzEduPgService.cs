@@ -1,3 +1,4 @@
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.AppSettings;
 using DorlaNia.Payment.Api.Models.PG;
 using DorlaNia.Payment.Api.Models.PG.EaseBuzzEdu;
@@ -159,7 +160,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     ParentId = 0,
                     TopupType = "C",
                     Amount = request.Amount,
-                    Topupmode = 5,
+                    Topupmode = (short)TopUpModes.Gateway,
                     Remarks = "Easebuzz Edu Payment Gateway",
                     DepBankBranch = request.Email + "/" + request.Mobile,
                     DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),
@@ -263,8 +264,8 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         {
 
                             TopupId = pendingOrder.TopupId,
-                            Amount = (decimal)pendingOrder.Amount,
-                            TopupMode = (short)5,
+                            Amount = pendingOrder.Amount,
+                            TopupMode = (short)TopUpModes.Gateway,
                             BeneAccount = txnDetails.cardnum,
                             DepositeBank = txnDetails.name_on_card,
                             TranRef = txnDetails.bank_ref_num,

@@ -1,3 +1,4 @@
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.AppSettings;
 using DorlaNia.Payment.Api.Models.PG;
 using DorlaNia.Payment.Api.Models.PG.OpenMoney;
@@ -94,7 +95,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     ParentId = 0,
                     TopupType = "C",
                     Amount = request.Amount,
-                    Topupmode = 5,
+                    Topupmode = (short)TopUpModes.Gateway,
                     Remarks = "OpenMoney Payment Gateway",
                     DepBankBranch = request.Email + "/" + request.Mobile,
                     DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),
@@ -144,15 +145,14 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         {
                             status = "A";
                            
-                            var remarks = string.Empty;
-                            remarks = txnDetails.Payment.Card?.CardNetwork + "/" + txnDetails.Payment.PaymentInstrument.TypeName;
+                            var remarks = txnDetails.Payment.Card?.CardNetwork + "/" + txnDetails.Payment.PaymentInstrument.TypeName;
 
                             var partnerTopupAutoUpdateModel = new PartnerTopupAutoUpdateModel
                             {
 
                                 TopupId = pendingOrder.TopupId,
-                                Amount = (decimal)pendingOrder.Amount,
-                                TopupMode = (short)5,
+                                Amount = pendingOrder.Amount,
+                                TopupMode = (short)TopUpModes.Gateway,
                                 BeneAccount = "",
                                 DepositeBank = "",
                                 TranRef = txnDetails.Payment.BankReferenceDetails.PgTransactionId,

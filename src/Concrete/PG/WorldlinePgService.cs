@@ -1,5 +1,6 @@
 using DorlaNia.Payment.Api.Database.Interfaces;
 using DorlaNia.Payment.Api.Models.Account;
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.AppSettings;
 using DorlaNia.Payment.Api.Models.PG;
 using DorlaNia.Payment.Api.Models.PG.Worldline;
@@ -75,7 +76,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                     ParentId = 0,
                     TopupType = "C",
                     Amount = request.Amount,
-                    Topupmode = 5,
+                    Topupmode = (short)TopUpModes.Gateway,
                     Remarks = "Worlline Payment Gateway",
                     DepBankBranch = request.Email + "/" + request.Mobile,
                     DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),
@@ -155,7 +156,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.PG
                         {
                             TopupId = pgInfo.TopupId,
                             Amount = pgInfo.Amount,
-                            TopupMode = 5,
+                            TopupMode = (short)TopUpModes.Gateway,
                             BeneAccount = txnDetails.TpslBankCd,
                             DepositeBank = "",
                             TranRef = txnDetails.TpslTxnId,

@@ -61,7 +61,6 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
                 options.Add("receipt", recMessage);
                 options.Add("currency", "INR");
                 var response = _razorpayClient.Order.Create(options);
-                string orderId = response["id"];
 
                 return new RazorpayOrderResponse()
                 {
@@ -87,7 +86,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
                 var request = new RazorpayOrderRequest()
                 {
                     Amount = inputRequest.Amount,
-                    UserId = (long)UserData.UserId
+                    UserId = UserData.UserId
                 };
                 var orderResponse = await CreateOrderAsync(request);
                 result.OrderId = orderResponse.OrderId;
@@ -113,7 +112,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.RazorPay
         {
             var topupModel = new PgRequestModel()
             {
-                PartnerId = (long)UserData.UserId,
+                PartnerId = UserData.UserId,
                 ParentId = 0,
                 TopupType = "C",
                 Amount = Convert.ToDecimal(model.Amount),

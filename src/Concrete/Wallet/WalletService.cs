@@ -1,5 +1,6 @@
 using DorlaNia.Payment.Api.Database.Interfaces;
 using DorlaNia.Payment.Api.Models.Account;
+using DorlaNia.Payment.Api.Models.AppConstants;
 using DorlaNia.Payment.Api.Models.Wallet;
 using DorlaNia.Payment.Api.Models.Wallet.EaseBuzz;
 using DorlaNia.Payment.Api.Services.Interfaces;
@@ -54,7 +55,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Wallet
                 ParentId = 0,
                 TopupType = "C",
                 Amount = model.Amount,
-                Topupmode = 5,
+                Topupmode = (short)TopUpModes.Gateway,
                 Remarks = "Payment Gateway",
                 DepBankBranch = model.Email + "/" + model.Mobile,
                 DepositeDate = DateTime.Today.ToString("dd/MM/yyyy"),

@@ -39,8 +39,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Wallet.EaseBuzz
                  data: request,
                  contentType: "application/json"
              );
-            var responseModel = HelperMethods.DeserializeWithSystemText<EasebuzzPaymentResponseDto>(response,true,true);
-            return responseModel;
+            return HelperMethods.DeserializeWithSystemText<EasebuzzPaymentResponseDto>(response,true,true);
         }
 
         /// <summary>
@@ -82,8 +81,7 @@ namespace DorlaNia.Payment.Api.Services.Concrete.Wallet.EaseBuzz
 
             // The hash is added after it is computed, so it is not part of its own input.
             dicRequest.Add("hash", hashString);
-            var request = new FormUrlEncodedContent(dicRequest);
-            return request;
+            return new FormUrlEncodedContent(dicRequest);
         }
         public string PayUrl(string data)
         {
